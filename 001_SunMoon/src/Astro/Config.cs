@@ -1,0 +1,16 @@
+using System.Security.Cryptography;
+using RN.Classes.SerializationHelper;
+
+namespace Astro
+{
+	/// <summary>
+	/// Display switches held as public fields; each is false unless set.
+	/// </summary>
+	public class Config
+	{
+		public bool digitalClock;
+		
+		public bool MoonBrightnessReal;
+		public bool MoonBGBlack;
+	}
+}

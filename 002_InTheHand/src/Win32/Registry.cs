@@ -1,0 +1,16 @@
+namespace InTheHand.Win32
+{
+	public sealed class Registry
+	{
+        private Registry() { }
+
+		/// <summary>
+		/// The standard predefined root key handles, 0x80000000 through 0x80000003, each paired
+		/// with its conventional name.
+		/// </summary>
+		public static readonly RegistryKey LocalMachine = new RegistryKey(0x80000002u, "HKEY_LOCAL_MACHINE", true, true);
+		public static readonly RegistryKey CurrentUser = new RegistryKey(0x80000001u, "HKEY_CURRENT_USER", true, true);
+		public static readonly RegistryKey ClassesRoot = new RegistryKey(0x80000000u, "HKEY_CLASSES_ROOT", true, true);
+		public static readonly RegistryKey Users = new RegistryKey(0x80000003u, "HKEY_USERS", true, true);
+	}
+}
