@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using RN.Classes.dotNet;
 
 namespace Astro
 {
@@ -39,6 +38,14 @@ namespace Astro
 			R.X = Center.X + (int)x;
 			R.Y = Center.Y + (int)y;
 			return R;			// Point Mittelpunkt + Länge
+		}
+
+		// Mittelpunkt und Radius folgen der Größe des Controls
+		protected override void OnResize(EventArgs e)
+		{
+			base.OnResize(e);
+			Center = new Point(ClientSize.Width / 2, ClientSize.Height / 2);
+			Radius = Math.Min(ClientSize.Width, ClientSize.Height) / 2 - 1;
 		}
 
 		// Zeichnen des Control processed

@@ -1,5 +1,4 @@
 using System.Security.Cryptography;
-using RN.Classes.SerializationHelper;
 
 namespace Astro
 {

@@ -128,18 +128,22 @@ namespace SunMoon
             //
             //CBContinent
             //
+            // DropDownList, the Pocket PC's default, so that the text is always one of the items.
+            CBContinent.DropDownStyle = ComboBoxStyle.DropDownList;
             CBContinent.Location = new Point(10, 70);
             CBContinent.Size = new Size(150, 22);
             CBContinent.SelectedIndexChanged += new EventHandler(CBContinent_SelectedIndexChanged);
             //
             //CBLand
             //
+            CBLand.DropDownStyle = ComboBoxStyle.DropDownList;
             CBLand.Location = new Point(10, 115);
             CBLand.Size = new Size(150, 22);
             CBLand.SelectedIndexChanged += new EventHandler(CBLand_SelectedIndexChanged);
             //
             //CBOrt
             //
+            CBOrt.DropDownStyle = ComboBoxStyle.DropDownList;
             CBOrt.Location = new Point(10, 160);
             CBOrt.Size = new Size(150, 22);
             CBOrt.SelectedIndexChanged += new EventHandler(CBOrt_SelectedIndexChanged);

@@ -242,6 +242,8 @@ namespace SunMoon
             this.MinimizeBox = false;
             this.Text = "SunMoon [Register]";
             this.GotFocus += new System.EventHandler(this.FRegister_GotFocus);
+            // Mono raises no GotFocus for the form itself, so the serial is also filled on Load.
+            this.Load += new System.EventHandler(this.FRegister_GotFocus);
             this.Load += new System.EventHandler(this.FRegister_Load);
         }
 		private void BCancel_Click(object sender, System.EventArgs e)
@@ -254,6 +256,7 @@ namespace SunMoon
             string path;
             string exe =System.Reflection.Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
             path = System.IO.Path.GetDirectoryName(exe);
+            new InTheHand.Media.SoundPlayer(System.IO.Path.Combine(path, fname.Replace('\\', System.IO.Path.DirectorySeparatorChar))).Play();
         }
         void Error()
         {

@@ -37,6 +37,10 @@ namespace SunMoon
         private string[] WTAbk;
 		private string szWeek;
 		public int CurrentYear;
+		/// <summary>
+		/// True shows the year by day of month and month (UpdateLVDecades) instead of by week.
+		/// </summary>
+		public bool Decades;
 
         public FYearList()
         {
@@ -385,7 +389,8 @@ namespace SunMoon
             // Paint the form before the slow row build.
             this.Refresh();
             LYear.Text = CurrentYear.ToString();
-            UpdateLV();
+            if (Decades) UpdateLVDecades();
+            else UpdateLV();
         }
 
         private void BOK_Click(object sender, System.EventArgs e)

@@ -42,6 +42,22 @@ namespace SunMoon
 
         private DateTime FCurrent;
         /// <summary>
+        /// The month shown: rows start with the week that holds its first day.
+        /// </summary>
+        public DateTime current
+        {
+            get { return FCurrent; }
+            set
+            {
+                FCurrent = value;
+                DateTime first = new DateTime(value.Year, value.Month, 1);
+                for (StartDate = first; StartDate.DayOfWeek != CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek; StartDate = StartDate.AddDays(-1));
+                firstKW = GetWeek(first);
+                lastKW = GetWeek(first.AddMonths(1).AddDays(-1));
+                LMonth.Text = MAbk[value.Month] + " " + value.Year.ToString();
+            }
+        }
+        /// <summary>
         /// Indexed by the zodiac number ZNr, just like IMLZ (13 images) and SternZ, so ZNr must
         /// stay in 0 to 12 and szSternZ needs an entry for every number used.
         /// </summary>

@@ -178,7 +178,7 @@ namespace InTheHand.Runtime.InteropServices
 					case TypeCode.Object:
 						if (obj is CurrencyWrapper) {
 							System.Runtime.InteropServices.Marshal.WriteInt16(pDstNativeVariant, 0, (short)VarEnum.VT_CY);
-							long _OAcur = ComDecimal.ToOACurrency((decimal)obj);
+							long _OAcur = ComDecimal.ToOACurrency(((CurrencyWrapper)obj).WrappedObject);
 							System.Runtime.InteropServices.Marshal.StructureToPtr(_OAcur, (IntPtr)(pDstNativeVariant.ToInt32() + 8), false);
 						} else if (obj is ErrorWrapper) {
 							System.Runtime.InteropServices.Marshal.WriteInt16(pDstNativeVariant, 0, (short)VarEnum.VT_ERROR);

@@ -2,8 +2,8 @@ using System;
 namespace InTheHand.Runtime.InteropServices
 {
 	/// <summary>
-	/// Managed mirror of a one-dimensional byte SAFEARRAY. The field order must match the native
-	/// descriptor, because the IntPtr constructor fills the fields with PtrToStructure.
+	/// Managed mirror of a one-dimensional byte SAFEARRAY; the IntPtr constructor reads the
+	/// descriptor that ToHLocal writes.
 	/// </summary>
 	internal class SafeArray : IDisposable
 	{
@@ -29,7 +29,15 @@ namespace InTheHand.Runtime.InteropServices
 		}
 		public SafeArray(IntPtr safePtr)
 		{
-			System.Runtime.InteropServices.Marshal.PtrToStructure(safePtr, this);
+			// The fields at the offsets ToHLocal writes them.
+			cDims = System.Runtime.InteropServices.Marshal.ReadInt16(safePtr, 0);
+			fFeatures = System.Runtime.InteropServices.Marshal.ReadInt16(safePtr, 2);
+			cbElements = System.Runtime.InteropServices.Marshal.ReadInt16(safePtr, 4);
+			cLocks = System.Runtime.InteropServices.Marshal.ReadInt16(safePtr, 6);
+			handle = System.Runtime.InteropServices.Marshal.ReadInt32(safePtr, 8);
+			pvData = (IntPtr)System.Runtime.InteropServices.Marshal.ReadInt32(safePtr, 12);
+			cElements = System.Runtime.InteropServices.Marshal.ReadInt32(safePtr, 16);
+			lBound = System.Runtime.InteropServices.Marshal.ReadInt32(safePtr, 20);
 		}
 
 		public int Length

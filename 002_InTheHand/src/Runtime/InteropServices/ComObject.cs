@@ -1,0 +1,68 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace InTheHand.Runtime.InteropServices
+{
+	/// <summary>
+	/// Base of managed wrappers of native COM objects, and calls into any object's vtable.
+	/// </summary>
+	public class ComObject
+	{
+		/// <summary>
+		/// The native interface pointer of the wrapped object.
+		/// </summary>
+		protected internal IntPtr pointer;
+
+		private const int CC_STDCALL = 4;
+
+		/// <summary>
+		/// Calls the method at vtableOffset (4 bytes a slot) of the object at pUnk. An int goes as
+		/// VT_I4, a long as VT_I8, a pinned GCHandle as the address of its object; result receives
+		/// the method's return as a 16-byte VARIANT.
+		/// </summary>
+		/// <returns>The called method's HRESULT, or DispCallFunc's own when the call fails.</returns>
+		public static int Invoke(IntPtr pUnk, int vtableOffset, byte[] result, object[] args)
+		{
+			if (result.Length < 16) {
+				throw new ArgumentException("result must hold a 16-byte VARIANT");
+			}
+			// Each argument is a VARIANT in one pinned block: two longs, the type then the value.
+			long[] variants = new long[args.Length * 2];
+			VarEnum[] types = new VarEnum[args.Length];
+			IntPtr[] pointers = new IntPtr[args.Length];
+			GCHandle hVariants = GCHandle.Alloc(variants, GCHandleType.Pinned);
+			try {
+				for (int i = 0; i < args.Length; i++) {
+					if (args[i] is int) {
+						types[i] = VarEnum.VT_I4;
+						variants[2 * i + 1] = (int)args[i];
+					} else if (args[i] is long) {
+						types[i] = VarEnum.VT_I8;
+						variants[2 * i + 1] = (long)args[i];
+					} else if (args[i] is GCHandle) {
+						// The whole address, so that a 64-bit one survives.
+						types[i] = IntPtr.Size == 8 ? VarEnum.VT_I8 : VarEnum.VT_I4;
+						variants[2 * i + 1] = GCHandleHelper.AddrOfPinnedObject((GCHandle)args[i]).ToInt64();
+					} else {
+						throw new InvalidOleVariantTypeException("Type of argument not supported");
+					}
+					variants[2 * i] = (long)types[i];
+					pointers[i] = new IntPtr(hVariants.AddrOfPinnedObject().ToInt64() + 16 * i);
+				}
+				int res = NativeMethods.DispCallFunc(pUnk, vtableOffset, CC_STDCALL, VarEnum.VT_I4, args.Length, types, pointers, result);
+				return res < 0 ? res : BitConverter.ToInt32(result, 8);
+			}
+			finally {
+				hVariants.Free();
+			}
+		}
+		/// <summary>
+		/// Calls IUnknown.Release (slot 8) on pUnk.
+		/// </summary>
+		/// <returns>The reference count left.</returns>
+		public static int Release(IntPtr pUnk)
+		{
+			return Invoke(pUnk, 8, new byte[16], new object[0]);
+		}
+	}
+}
