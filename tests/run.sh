@@ -5,7 +5,7 @@ cd "$(dirname "$0")/.."
 dotnet build tests/Tests.csproj -nologo -v q
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 rm -f tests/bin/results.xml
-xvfb-run -a -s "-screen 0 240x320x24" mono "$runner" tests/bin/Debug/net48/Tests.dll -parallel none -noappdomain -xml tests/bin/results.xml "$@" || true
+timeout 1200 xvfb-run -a -s "-screen 0 240x320x24" mono "$runner" tests/bin/Debug/net48/Tests.dll -parallel none -noappdomain -xml tests/bin/results.xml "$@" || true
 python3 - <<'PY'
 import sys, xml.etree.ElementTree as ET
 try:

@@ -23,9 +23,6 @@ namespace InTheHand.Runtime.InteropServices
 		/// <returns>The called method's HRESULT, or DispCallFunc's own when the call fails.</returns>
 		public static int Invoke(IntPtr pUnk, int vtableOffset, byte[] result, object[] args)
 		{
-			if (result.Length < 16) {
-				throw new ArgumentException("result must hold a 16-byte VARIANT");
-			}
 			// Each argument is a VARIANT in one pinned block: two longs, the type then the value.
 			long[] variants = new long[args.Length * 2];
 			VarEnum[] types = new VarEnum[args.Length];
