@@ -31,13 +31,13 @@ namespace SunMoon
         private MenuItem miYearDays;
         private MenuItem miZodiac;
 
-        public AdoceConnection cnData;
-        public AdoceConnection cnUser;
+        private AdoceConnection cnData;
+        private AdoceConnection cnUser;
         public Recordset rsCfg;
         public Calc.GeoLocation Loc;
         public TTimeZone tz;
         public Config Cfg = new Config();
-        public Coder coder = new Coder();
+        private Coder coder = new Coder();
         private Translator LocRM;
         private string Dir = Path.GetDirectoryName(typeof(FMain).Assembly.Location);
 
