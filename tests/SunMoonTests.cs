@@ -111,7 +111,7 @@ namespace Tests
 				loc => {
 					ComboBox continent = Get<ComboBox>(loc, "CBContinent"), land = Get<ComboBox>(loc, "CBLand"), ort = Get<ComboBox>(loc, "CBOrt");
 					continent.SelectedItem = "Europe";
-					Assert.Equal(new[] { "France", "Lyon" }, new[] { land.Text, ort.Text });
+					Assert.Equal(new[] { "Europe", "France", "Lyon" }, new[] { continent.Text, land.Text, ort.Text });
 					land.SelectedItem = "Germany";
 					Assert.Equal("Berlin", ort.Text);
 					// Back on Europe, the country last chosen there comes back, and its town.
