@@ -203,9 +203,11 @@ namespace Tests
 			Berlin(new DateTime(2024, 1, 20));
 			Calc calc = new Calc();
 			DateTime newMoon = new DateTime(2024, 1, 11);
-			int rows = Enumerable.Range(0, 28).Count(d => calc.current_phase(newMoon.AddDays(d)) >= 0.2);
-			// Full moon night 25/26 January at 22:30: a brown level inverted, moonlit grey realistic.
-			Func<Form, Color> fullMoon22 = f => ((Bitmap)Get<ImageList>(f, "IML").Images[rows - (28 - 14)]).GetPixel(50 + 3 * 17 + 8, 12);
+			Func<int, int> rowsBefore = day => Enumerable.Range(0, day).Count(d => calc.current_phase(newMoon.AddDays(d)) >= 0.2);
+			int rows = rowsBefore(28);
+			// Full moon night 25/26 January at 22:30, left of the cell's number: a brown level
+			// inverted, moonlit grey realistic.
+			Func<Form, Color> fullMoon22 = f => ((Bitmap)Get<ImageList>(f, "IML").Images[rowsBefore(14)]).GetPixel(50 + 3 * 17 + 3, 8);
 			WithDialogs(() => Menu(main, "miMH"),
 				f => {
 					Assert.Equal("Jan/Feb 2024", Get<Label>(f, "LMonth").Text);
