@@ -171,7 +171,7 @@ static int width(uint16_t vt) // bytes of an integer VARTYPE, negative when sign
 	case 18: return 2;                               // VT_UI2
 	case 3: case 10: case 22: return -4;             // VT_I4, VT_ERROR, VT_INT
 	case 19: case 23: return 4;                      // VT_UI4, VT_UINT
-	case 20: case 21: case VT_VARIANT: return 8;     // VT_I8, VT_UI8
+	case 6: case 20: case 21: case VT_VARIANT: return 8; // VT_CY, VT_I8, VT_UI8
 	}
 	return 0;
 }

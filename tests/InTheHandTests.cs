@@ -176,15 +176,39 @@ namespace Tests
 			ComStream stream = new ComStream(native);
 			Assert.Equal(3, stream.Length);
 			Assert.Equal(3, stream.Seek(0, SeekOrigin.End));
-			stream.Write(new byte[] { 10, 11 }, 0, 2);
+			// Write and Read move the bytes from offset on.
+			stream.Write(new byte[] { 1, 2, 10, 11, 3 }, 2, 2);
 			Assert.Equal(1, stream.Seek(-4, SeekOrigin.Current));
 			byte[] buffer = new byte[8];
-			Assert.Equal(4, stream.Read(buffer, 0, 8));
-			Assert.Equal(new byte[] { 8, 9, 10, 11, 0, 0, 0, 0 }, buffer);
+			Assert.Equal(4, stream.Read(buffer, 3, 5));
+			Assert.Equal(new byte[] { 0, 0, 0, 8, 9, 10, 11, 0 }, buffer);
 			stream.SetLength(2);
 			Assert.Equal(2, stream.Seek(0, SeekOrigin.End));
 			stream.Close();
 			Assert.Equal(IntPtr.Zero, stream.Handle);
+		}
+
+		[Fact]
+		public void InvokeTakesByRefAndCurrencyWrappers()
+		{
+			IntPtr native;
+			Assert.Equal(0, CreateStreamOnHGlobal(IntPtr.Zero, true, out native));
+			byte[] result = new byte[16];
+			// IStream Write (slot 16), Seek (20) and Read (12); a currency of 0.0003 is the 64-bit 3.
+			using (ByRefWrapper data = new ByRefWrapper(new byte[] { 10, 20, 30, 40, 50 }), written = new ByRefWrapper(0)) {
+				Assert.Equal(0, ComObject.Invoke(native, 16, result, new object[] { data, 5, written }));
+				Assert.Equal(5, written.WrappedObject);
+			}
+			using (ByRefWrapper position = new ByRefWrapper(0L)) {
+				Assert.Equal(0, ComObject.Invoke(native, 20, result, new object[] { new CurrencyWrapper(0.0003m), 0, position }));
+				Assert.Equal(3L, position.WrappedObject);
+			}
+			using (ByRefWrapper buffer = new ByRefWrapper(new byte[4]), read = new ByRefWrapper(0)) {
+				Assert.Equal(0, ComObject.Invoke(native, 12, result, new object[] { buffer, 4, read }));
+				Assert.Equal(2, read.WrappedObject);
+				Assert.Equal(new byte[] { 40, 50, 0, 0 }, buffer.WrappedObject);
+			}
+			Assert.Equal(0, ComObject.Release(native));
 		}
 
 		[Fact]

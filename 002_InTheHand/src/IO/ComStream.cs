@@ -121,9 +121,10 @@ namespace InTheHand.IO {
             GCHandle pArray = GCHandle.Alloc(buffer,GCHandleType.Pinned);
             GCHandle pRead = GCHandle.Alloc(read,GCHandleType.Pinned);
             try {
-                // Slot 12 writes up to count bytes into the pinned array and stores the number
-                // actually read in pRead, which becomes the return value.
-                int res = ComObject.Invoke(pointer, 12, vBuffer, new object[] { pArray, count, pRead });
+                // Slot 12 writes up to count bytes into the pinned array from offset on and stores
+                // the number actually read in pRead, which becomes the return value.
+                IntPtr pOffset = new IntPtr(GCHandleHelper.AddrOfPinnedObject(pArray).ToInt64() + offset);
+                int res = ComObject.Invoke(pointer, 12, vBuffer, new object[] { pOffset, count, pRead });
                 ComMarshal.ThrowExceptionForHR(res);
                 read = (int)pRead.Target;
                 return read;
@@ -188,7 +189,8 @@ namespace InTheHand.IO {
             GCHandle pArray = GCHandle.Alloc(buffer, GCHandleType.Pinned);
             GCHandle numWritten = GCHandle.Alloc(0, GCHandleType.Pinned);
             try {
-                int res = ComObject.Invoke(pointer, 16, vBuffer, new object[] { pArray, count, numWritten });
+                IntPtr pOffset = new IntPtr(GCHandleHelper.AddrOfPinnedObject(pArray).ToInt64() + offset);
+                int res = ComObject.Invoke(pointer, 16, vBuffer, new object[] { pOffset, count, numWritten });
                 ComMarshal.ThrowExceptionForHR(res);
             }
             finally {

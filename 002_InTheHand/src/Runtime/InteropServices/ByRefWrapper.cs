@@ -35,14 +35,14 @@ namespace InTheHand.Runtime.InteropServices {
         /// <summary>
         /// Returns the pointer to the wrapped object
         /// </summary>
-        internal int Handle {
+        internal IntPtr Handle {
             get {
                 // For class objects under that condition the address is advanced 4 bytes, e.g.
                 // 0x1000 becomes 0x1004; value types and other runtimes get the plain address.
                 if (HasBug && mObj.GetType().IsClass == true) {
-                    return ((IntPtr)hObj.AddrOfPinnedObject()).ToInt32() + 4;
+                    return new IntPtr(((IntPtr)hObj.AddrOfPinnedObject()).ToInt64() + 4);
                 } else {
-                    return ((IntPtr)hObj.AddrOfPinnedObject()).ToInt32();
+                    return (IntPtr)hObj.AddrOfPinnedObject();
                 }
             }
         }

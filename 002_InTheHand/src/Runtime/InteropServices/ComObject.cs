@@ -17,8 +17,9 @@ namespace InTheHand.Runtime.InteropServices
 
 		/// <summary>
 		/// Calls the method at vtableOffset (4 bytes a slot) of the object at pUnk. An int goes as
-		/// VT_I4, a long as VT_I8, a pinned GCHandle as the address of its object; result receives
-		/// the method's return as a 16-byte VARIANT.
+		/// VT_I4, a long as VT_I8, a CurrencyWrapper as VT_CY, an IntPtr as the address it holds, a
+		/// pinned GCHandle or a ByRefWrapper as the address of its object; result receives the
+		/// method's return as a 16-byte VARIANT.
 		/// </summary>
 		/// <returns>The called method's HRESULT, or DispCallFunc's own when the call fails.</returns>
 		public static int Invoke(IntPtr pUnk, int vtableOffset, byte[] result, object[] args)
@@ -30,16 +31,26 @@ namespace InTheHand.Runtime.InteropServices
 			GCHandle hVariants = GCHandle.Alloc(variants, GCHandleType.Pinned);
 			try {
 				for (int i = 0; i < args.Length; i++) {
-					if (args[i] is int) {
+					// A pinned GCHandle or a ByRefWrapper goes as the address of its object.
+					object arg = args[i];
+					if (arg is GCHandle) {
+						arg = GCHandleHelper.AddrOfPinnedObject((GCHandle)arg);
+					} else if (arg is ByRefWrapper) {
+						arg = ((ByRefWrapper)arg).Handle;
+					}
+					if (arg is int) {
 						types[i] = VarEnum.VT_I4;
-						variants[2 * i + 1] = (int)args[i];
-					} else if (args[i] is long) {
+						variants[2 * i + 1] = (int)arg;
+					} else if (arg is long) {
 						types[i] = VarEnum.VT_I8;
-						variants[2 * i + 1] = (long)args[i];
-					} else if (args[i] is GCHandle) {
+						variants[2 * i + 1] = (long)arg;
+					} else if (arg is IntPtr) {
 						// The whole address, so that a 64-bit one survives.
 						types[i] = IntPtr.Size == 8 ? VarEnum.VT_I8 : VarEnum.VT_I4;
-						variants[2 * i + 1] = GCHandleHelper.AddrOfPinnedObject((GCHandle)args[i]).ToInt64();
+						variants[2 * i + 1] = ((IntPtr)arg).ToInt64();
+					} else if (arg is CurrencyWrapper) {
+						types[i] = VarEnum.VT_CY;
+						variants[2 * i + 1] = ComDecimal.ToOACurrency(((CurrencyWrapper)arg).WrappedObject);
 					} else {
 						throw new InvalidOleVariantTypeException("Type of argument not supported");
 					}
