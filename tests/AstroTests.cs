@@ -115,6 +115,9 @@ namespace Tests
 			Assert.Equal(new DateTime(2024, 3, 30, 13, 0, 0), tz.LocalTime(new DateTime(2024, 3, 30, 12, 0, 0)));
 			Assert.Equal(new DateTime(2024, 7, 1, 14, 0, 0), tz.LocalTime(new DateTime(2024, 7, 1, 12, 0, 0)));
 			Assert.Equal(new DateTime(2024, 7, 1, 12, 0, 0), tz.UTC(new DateTime(2024, 7, 1, 14, 0, 0)));
+			// 2021: 31.10. is itself the last Sunday.
+			Assert.True(tz.IsSummerTime(new DateTime(2021, 10, 30, 23, 59, 0)));
+			Assert.False(tz.IsSummerTime(new DateTime(2021, 10, 31)));
 		}
 
 		[Fact]

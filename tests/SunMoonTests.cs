@@ -117,8 +117,16 @@ namespace Tests
 					// Back on Europe, the country last chosen there comes back, and its town.
 					continent.SelectedItem = "Asia";
 					Assert.Equal("India", land.Text);
+					AdoceConnection geo = new AdoceConnection();
+					geo.Open(Path.Combine(Dir, "Geo.cdb"));
+					geo.Execute("INSERT INTO Laender VALUES ('LI', 'Liechtenstein', 1, '', '')");
+					geo.Close();
 					continent.SelectedItem = "Europe";
 					Assert.Equal(new[] { "Germany", "Berlin" }, new[] { land.Text, ort.Text });
+					// A country with no towns leaves the town empty.
+					land.SelectedItem = "Liechtenstein";
+					Assert.Equal("", ort.Text);
+					land.SelectedItem = "Germany";
 					Click(loc, "BOK");
 				},
 				reg => {
@@ -131,6 +139,7 @@ namespace Tests
 			Assert.Equal("GMT +01:00", Get<Label>(main, "LGMT").Text);
 			DateTime local = DateTime.UtcNow.AddHours(main.tz.IsSummerTime(DateTime.UtcNow) ? 2 : 1);
 			Assert.InRange((Get<Clock>(main, "clock").Time - local).TotalSeconds, -5, 5);
+			Assert.True(main.tz.IsSummerTime(new DateTime(2021, 10, 30, 12, 0, 0)));
 			Assert.Equal(new[] { "1", "DE", "Berlin" }, new[] { "continent", "land", "ort" }.Select(n => main.rsCfg.Fields[n].ToString()));
 		}
 
@@ -229,6 +238,14 @@ namespace Tests
 			Berlin(new DateTime(2024, 3, 1));
 			WithDialogs(() => Menu(main, "miYearList"), f => { Assert.Equal(53, Get<ListView>(f, "LV").Items.Count); f.Close(); });
 			WithDialogs(() => Menu(main, "miYearDays", "miYearList"), f => { Assert.Equal(34, Get<ListView>(f, "LV").Items.Count); f.Close(); });
+			// Weeks by the four-day rule from Monday: 2021 begins in the 53rd week of 2020 and ends in
+			// its own 52nd, so 53 rows reach 31 December.
+			CultureInfo fourDay = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+			fourDay.DateTimeFormat.CalendarWeekRule = CalendarWeekRule.FirstFourDayWeek;
+			fourDay.DateTimeFormat.FirstDayOfWeek = DayOfWeek.Monday;
+			Thread.CurrentThread.CurrentCulture = fourDay;
+			Get<DateTimePicker>(main, "DTDate").Value = new DateTime(2021, 3, 1);
+			WithDialogs(() => Menu(main, "miYearList"), f => { Assert.Equal(53, Get<ListView>(f, "LV").Items.Count); f.Close(); });
 		}
 
 		[Fact]

@@ -12,8 +12,8 @@ INSERT INTO continents VALUES (4, 'Africa', '*', 4);
 INSERT INTO continents VALUES (5, 'Asia', '*', 5);
 INSERT INTO continents VALUES (6, 'Australia/Oceania', '*', 6);
 
-INSERT INTO Laender VALUES ('DE', 'Germany', 1, 'last so before 31.03.', 'last so before 30.10.');
-INSERT INTO Laender VALUES ('FR', 'France', 1, 'last so before 31.03.', 'last so before 30.10.');
+INSERT INTO Laender VALUES ('DE', 'Germany', 1, 'last so before 31.03.', 'last so before 31.10.');
+INSERT INTO Laender VALUES ('FR', 'France', 1, 'last so before 31.03.', 'last so before 31.10.');
 INSERT INTO Laender VALUES ('US', 'USA', 2, 'first so after 08.03.', 'first so after 01.11.');
 INSERT INTO Laender VALUES ('CA', 'Canada', 2, 'first so after 08.03.', 'first so after 01.11.');
 INSERT INTO Laender VALUES ('BR', 'Brazil', 3, '', '');

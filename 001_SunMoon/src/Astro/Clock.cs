@@ -159,6 +159,7 @@ namespace Astro
 			// Minutenzeiger zeichnen
 			Point PM = PointOfCircle((double)Time.Minute/60*360,85);
 			e.Graphics.DrawLine(navy,Center.X,Center.Y,PM.X,PM.Y);
+			schwarz.Dispose(); navy.Dispose(); hintergund.Dispose(); schwarzbr.Dispose(); schrift.Dispose(); blackbrush.Dispose();
 		}
 
 		// Hintergrundfärbung

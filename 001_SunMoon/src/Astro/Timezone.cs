@@ -43,7 +43,7 @@ namespace Astro
 			FEnd.SearchDoW = DSTRec.TSearchDayOfWeek.dowLast;
 			FEnd.WT = DayOfWeek.Sunday;
 			FEnd.BeforeAfter = DSTRec.TBeforeAfter.dayBefore;
-			FEnd.Tag = 30;
+			FEnd.Tag = 31;
 			FEnd.Monat = 10;
 			FEnd.valid = false;
 		}
@@ -154,7 +154,7 @@ namespace Astro
 						}
 					}
 		
-					// Example for 2024: 30.10. is a Wednesday, so stepping back gives Sunday
+					// Example for 2024: 31.10. is a Thursday, so stepping back gives Sunday
 					// 27.10.; 31.03. is already a Sunday and stays.
 					DateTime DTEnd = new DateTime(Dat.Year,FEnd.Monat,FEnd.Tag);
 					while (DTEnd.DayOfWeek != FEnd.WT)
@@ -222,7 +222,7 @@ namespace Astro
 			FRule = new TDSTRule();
 			// These parse to the constructor defaults and mark both rules valid.
 			FRule.StartRule = "last so before 31.03.";
-			FRule.EndRule = "last so before 30.10.";
+			FRule.EndRule = "last so before 31.10.";
 			FUTCOffset = 0;
 			FName="";
 			FDSTName="";

@@ -59,6 +59,12 @@ namespace SunMoon
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                rsContinent.Dispose();
+                rsLand.Dispose();
+                rsOrt.Dispose();
+            }
             base.Dispose(disposing);
         }
         [System.Diagnostics.DebuggerNonUserCode]
@@ -252,21 +258,27 @@ namespace SunMoon
         private string LastCountry(string ofContinent)
         {
             Recordset rs = new Recordset();
+            string land = "";
 
             rs.Open("select land from LastCountry where continent='" + SqlQuote(ofContinent) + "'", cnUser);
             if (rs.Count>0)
-                return rs.Fields[0].ToString();
-            else return "";
+                land = rs.Fields[0].ToString();
+            rs.Close();
+            rs.Dispose();
+            return land;
         }
 
         private string LastOrt(string ofLand)
         {
             Recordset rs = new Recordset();
+            string ort = "";
 
             rs.Open("select ort from LastOrt where land='" + SqlQuote(ofLand) + "'", cnUser);
             if (rs.Count > 0)
-                return rs.Fields[0].ToString();
-            else return "";
+                ort = rs.Fields[0].ToString();
+            rs.Close();
+            rs.Dispose();
+            return ort;
         }
 
         private string Continent
@@ -280,7 +292,8 @@ namespace SunMoon
                 // FContinent must be stored before Land is assigned below, because the Land setter
                 // keys LastCountry on Continent.
                 FContinent = value;
-                CBContinent.Text = value;
+                // The combo shows the designation; the caller left rsContinent on its row.
+                CBContinent.Text = rsContinent.Fields["designation"].ToString();
                 // The same Recordset object is reused, so it is closed before reopening.
                 if (rsLand.State == (int)System.Data.ConnectionState.Open)
                     rsLand.Close();
@@ -341,6 +354,8 @@ namespace SunMoon
                 string slastort = LastOrt(value);
                 if (slastort != "")
                     Ort = slastort;
+                else if (rsOrt.Count == 0)
+                    Ort = "";
                 else
                 {
                     rsOrt.MoveFirst();

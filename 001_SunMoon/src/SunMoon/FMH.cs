@@ -75,7 +75,8 @@ namespace SunMoon {
           case 4: LMonth.Text = MAbk[manr+1]; break;
           case 5: LMonth.Text = MAbk[manr+1]; break;
         }
-        LMonth.Text = LMonth.Text + " " + value.Year;
+        // Weeks 4 and 5 name the next month alone, so the year is that month's.
+        LMonth.Text = LMonth.Text + " " + (wnr > 3 ? StartDate.AddMonths(1).Year : value.Year);
       }//set
     }//current
 
@@ -359,10 +360,10 @@ namespace SunMoon {
           //Markiere Samstag/Sonntag
           switch(R1.DayOfWeek){
             case DayOfWeek.Saturday:
-              GB.FillRectangle(new SolidBrush(Color.Gainsboro), 0, 0, wFirstCol, Bm.Height);
+              using (Brush bDay = new SolidBrush(Color.Gainsboro)) GB.FillRectangle(bDay, 0, 0, wFirstCol, Bm.Height);
               break;
             case DayOfWeek.Sunday:
-              GB.FillRectangle(new SolidBrush(Color.Orange), 0, 0, wFirstCol, Bm.Height);
+              using (Brush bDay = new SolidBrush(Color.Orange)) GB.FillRectangle(bDay, 0, 0, wFirstCol, Bm.Height);
               break;
             default:
               break;
@@ -412,7 +413,7 @@ namespace SunMoon {
                   if (iStufe > 0){
                     Color c1 = Color.FromArgb(128, 64, 0);
                     Color r = Colors.InterColor(Color.White, c1, iStufe, 7);
-                    GB.FillRectangle(new SolidBrush(r), x1, 0, wCol, Bm.Height);
+                    using (Brush bStufe = new SolidBrush(r)) GB.FillRectangle(bStufe, x1, 0, wCol, Bm.Height);
 
                     // Tenths, rounded to even: 45 gives 4, 55 gives 6, 67 gives 7.
                     int imond = (int)Math.Round((double)iBri/10.0);
@@ -432,7 +433,7 @@ namespace SunMoon {
               Color cSky = calc.SkyColor(FLoc, R4);
               // Black and aqua leave the sky image showing through.
               if ((cSky != Color.Black) && (cSky != Color.Aqua)){
-                GB.FillRectangle(new SolidBrush(cSky), x1, 0, wCol, Bm.Height);
+                using (Brush bSky = new SolidBrush(cSky)) GB.FillRectangle(bSky, x1, 0, wCol, Bm.Height);
               }
             }//if (Inverted)
 
@@ -459,6 +460,8 @@ namespace SunMoon {
         BLegend.Visible = true;
         RBReal.Enabled = true;
         RBInverted.Enabled = true;
+        bWhite.Dispose(); bGray.Dispose(); bBlack.Dispose();
+        penHour.Dispose(); penStyleBrighnessBorder.Dispose(); penGrayBorder.Dispose(); fnt.Dispose();
       }
 
     }//UpdateLV
@@ -493,6 +496,7 @@ namespace SunMoon {
           F.AddInfo(LocRM.GetString("FMH.szLegend"+i.ToString()));
       }
       F.ShowDialog();
+      F.Dispose();
     }
 
   }

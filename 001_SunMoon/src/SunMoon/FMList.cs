@@ -336,6 +336,7 @@ namespace SunMoon
             PB.Visible = false;
             // The legend button appears only once the whole month is listed.
             BLegend.Visible=true;
+            brush.Dispose(); BlackBrush.Dispose(); pen.Dispose(); font.Dispose();
         }
 
         private void BLegend_Click(object sender, System.EventArgs e)
@@ -349,6 +350,7 @@ namespace SunMoon
             dlg.AddInfo(LocRM.GetString("FMList.szLegend3"));
             dlg.AddInfo(LocRM.GetString("FMList.szLegend4"));
             dlg.ShowDialog();
+            dlg.Dispose();
         }
     }
 }

@@ -205,6 +205,8 @@ namespace SunMoon
             DateTime SDate = new DateTime(CurrentYear,1,1);
             int FirstKW = GetWeek(Start);
             int LastKW  = GetWeek(new DateTime(CurrentYear,12,31));
+            // Where 1 January belongs to the last week of the year before, that week is one row more.
+            if (FirstKW > 1) LastKW++;
             for (;Start.DayOfWeek != CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek;Start = Start.AddDays(-1));
 
             // Layout: a date column 84 px wide, then seven 19 px day cells, 84 + 7*19 = 217 px,
@@ -282,6 +284,7 @@ namespace SunMoon
             LV.EndUpdate();
             PB.Visible = false;
             this.Refresh();
+            BW.Dispose(); BPG.Dispose(); PBlack.Dispose(); F8.Dispose(); F825.Dispose(); PS.Dispose(); PG.Dispose(); BB.Dispose(); BS.Dispose();
         }
 
         private void UpdateLVDecades()
@@ -382,6 +385,7 @@ namespace SunMoon
 
             LV.EndUpdate();
             PB.Visible = false;
+            BW.Dispose(); BL.Dispose(); PBlack.Dispose(); F8.Dispose(); F9.Dispose(); PS.Dispose(); PG.Dispose(); BB.Dispose(); BS.Dispose();
         }
         
         private void FYearList_Load(object sender, System.EventArgs e)

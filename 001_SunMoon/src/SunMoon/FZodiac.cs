@@ -232,6 +232,7 @@ namespace SunMoon
         {
             Bitmap b = new Bitmap(image);
             Color Cleft = b.GetPixel(0,0);
+            b.Dispose();
             return Cleft;
         }
 
@@ -326,7 +327,7 @@ namespace SunMoon
 
                     // The name sits just above the 3 px colour bar: y = 40 - 3 - height of "W".
                     Gr.DrawString(SternZ[ZNr],F7,BB,x+2,hCol-3-(int)SZ.Height);
-                    Gr.FillRectangle(new SolidBrush(ZColor[ZNr]),x+1,hCol-3,wCol-2,3);
+                    using (Brush BZ = new SolidBrush(ZColor[ZNr])) Gr.FillRectangle(BZ,x+1,hCol-3,wCol-2,3);
                     
                     Gr.DrawRectangle(PS,x,0,wCol,hCol);
                     if (i==6) Gr.DrawLine(PS,x+wCol-1,0,x+wCol-1,hCol);
@@ -337,12 +338,15 @@ namespace SunMoon
                 LVItem.ImageIndex = IML27.Images.Count - 1;
                 LV.Items.Add(LVItem);
             }
+            ia.Dispose();
 
             }
             finally
             {
             LV.EndUpdate();
             PB.Visible = false;
+            BW.Dispose(); BS.Dispose(); BWS.Dispose(); BB.Dispose(); PBlack.Dispose(); PW.Dispose(); PS.Dispose();
+            F7.Dispose(); F825.Dispose(); F9.Dispose();
             }
         }     
 
