@@ -130,6 +130,16 @@ namespace Tests
 		}
 
 		[Fact]
+		public void BoolVariantIsItsSixteenBits()
+		{
+			IntPtr v = ComMarshal.AllocHGlobal(16);
+			Marshal.WriteInt16(v, 0, 11);	// VT_BOOL, false, with other bytes in the rest of the value
+			Marshal.WriteInt32(v, 8, 0x12340000);
+			Assert.Equal(false, ComMarshal.GetObjectForNativeVariant(v));
+			ComMarshal.FreeHGlobal(v);
+		}
+
+		[Fact]
 		public void StringHelpersRoundTrip()
 		{
 			IntPtr bstr = ComMarshal.StringToBSTR("Grüße 𝄞");

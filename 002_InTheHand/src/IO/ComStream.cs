@@ -44,8 +44,9 @@ namespace InTheHand.IO {
                 try {
                     int res = 0;
                     // Slot 48 fills the pinned 72-byte status block; the 64-bit value at byte 8 of
-                    // that block is taken as the stream size.
-                    res = ComObject.Invoke(pointer, 48, vBuffer, new object[] { pVarResult, 0 });
+                    // that block is taken as the stream size. Flag 1 (STATFLAG_NONAME) asks for no
+                    // name, which would be allocated for the caller to free.
+                    res = ComObject.Invoke(pointer, 48, vBuffer, new object[] { pVarResult, 1 });
                     ComMarshal.ThrowExceptionForHR(res);
                     this.size = BitConverter.ToInt64(buffer,8);
                 }
@@ -202,16 +203,21 @@ namespace InTheHand.IO {
             // Zeroing the pointer after release makes repeat Close calls, Dispose and the
             // finalizer no-ops, so the native stream is released once.
             if(pointer != IntPtr.Zero) {
-                // Flush runs first, while the pointer is still valid.
-                Flush();
-                ComMarshal.Release(pointer);
-                pointer = IntPtr.Zero;
+                // Flush runs first, while the pointer is still valid; the stream is released even
+                // where Flush throws.
+                try {
+                    Flush();
+                }
+                finally {
+                    ComMarshal.Release(pointer);
+                    pointer = IntPtr.Zero;
+                }
             }
             base.Close();
         }
         public override int GetHashCode() {
             // The native pointer doubles as the hash code; it becomes 0 after Close.
-            return ((IntPtr)pointer).ToInt32();
+            return pointer.GetHashCode();
         }
         ~ComStream() {
             Dispose(false);

@@ -42,6 +42,10 @@ namespace InTheHand.Media
 		/// means it plays from mSoundLocation.
 		/// </summary>
 		private byte[] mBuffer = null;
+		/// <summary>
+		/// The pin of the buffer an asynchronous sound plays from, held until the next sound or Stop.
+		/// </summary>
+		private GCHandle mPlaying;
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="SoundPlayer" />
@@ -241,9 +245,10 @@ namespace InTheHand.Media
 				} else {
 					// The buffer is sized from Length, so the stream must report its length; a
 					// 44000-byte stream yields a 44000-byte buffer, filled from the stream's
-					// current position.
+					// current position by as many reads as it takes.
 					mBuffer = new byte[value.Length];
-					value.Read(mBuffer, 0, mBuffer.Length);
+					for (int n = 0, read = 1; n < mBuffer.Length && read > 0; n += read)
+						read = value.Read(mBuffer, n, mBuffer.Length - n);
 					// The stream is closed once copied; the Stream property then returns a closed
 					// stream, and the caller cannot reuse it.
 					value.Close();
@@ -392,7 +397,11 @@ namespace InTheHand.Media
 				// Memory tells the native call that the pointer is a complete wave image rather
 				// than a name.
 				PlaySound(pBuffer, IntPtr.Zero, SoundFlags.Memory | flags);
-				hBuffer.Free();
+				// This call stopped the sound before it, whose buffer may now move; an asynchronous
+				// sound reads its buffer while it plays, so that pin is kept until the next sound.
+				if (mPlaying.IsAllocated) mPlaying.Free();
+				if ((flags & SoundFlags.Async) != 0) mPlaying = hBuffer;
+				else hBuffer.Free();
 			} else {
 			    // If we got here, play from the file
 				PlaySound(mSoundLocation, IntPtr.Zero, SoundFlags.FileName | flags);
@@ -407,6 +416,7 @@ namespace InTheHand.Media
             // A null name stops the sound currently playing; NoDefault keeps the system default
             // sound from playing in its place.
             PlaySound(null, IntPtr.Zero, SoundFlags.NoDefault);
+            if (mPlaying.IsAllocated) mPlaying.Free();
         }
 
 		/// <summary>

@@ -285,8 +285,8 @@ namespace InTheHand.Runtime.InteropServices
 						obj = new ComException("Error", hrRes);
 						break;
 					case VarEnum.VT_BOOL:
-						int _tmpBool = System.Runtime.InteropServices.Marshal.ReadInt32(pSrcNativeVariant, 8);
-						// All 32 bits at offset 8 are tested; any nonzero value gives true.
+						int _tmpBool = System.Runtime.InteropServices.Marshal.ReadInt16(pSrcNativeVariant, 8);
+						// The 16-bit VARIANT_BOOL at offset 8 is tested; any nonzero value gives true.
 						obj = ((_tmpBool == 0) ? false : true);
 						break;
 					case VarEnum.VT_VARIANT:
@@ -365,7 +365,7 @@ namespace InTheHand.Runtime.InteropServices
 		}
 		[System.Runtime.InteropServices.DllImport("oleaut32.dll", SetLastError = true)]
 		private static extern int SysStringLen(IntPtr bstr);
-		[System.Runtime.InteropServices.DllImport("oleaut32.dll", SetLastError = true)]
+		[System.Runtime.InteropServices.DllImport("ole32.dll", SetLastError = true)]
 		private static extern IntPtr CoTaskMemRealloc(IntPtr pv, [System.Runtime.InteropServices.In] int cb);
 		/// <summary>
 		/// Reallocates memory from the unmanaged memory of the process using the COM task allocator.
@@ -481,7 +481,7 @@ namespace InTheHand.Runtime.InteropServices
 				default:
 					// For unmapped codes, a public static ThrowExceptionForHR on the type
 					// InTheHand.ComHelper in the calling assembly is invoked if present. If that
-					// type is absent, or the calling assembly cannot be found, the generic
+					// type or method is absent, or the calling assembly cannot be found, the generic
 					// ComException is thrown. Anything thrown by the invoked method arrives
 					// wrapped in a TargetInvocationException.
 					System.Reflection.Assembly callingAsm;
@@ -501,7 +501,7 @@ namespace InTheHand.Runtime.InteropServices
 					} else {
 						throw innerException;
 					}
-					break;
+					throw innerException;
 				}
 			}
 		}

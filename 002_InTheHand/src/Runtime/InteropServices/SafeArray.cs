@@ -16,6 +16,9 @@ namespace InTheHand.Runtime.InteropServices
 		private IntPtr pvData;
 		private int cElements;
 		private int lBound;
+		// True where the Data setter allocated pvData; a descriptor read from native memory does
+		// not own its data.
+		private bool ownsData;
 		public SafeArray()
 		{
 			cDims = 1;
@@ -62,6 +65,7 @@ namespace InTheHand.Runtime.InteropServices
 			set {
 				cElements = value.Length;
 				pvData = ComMarshal.AllocHGlobal(cElements);
+				ownsData = true;
 				for (int i = 0; i < cElements; i++) {
 					System.Runtime.InteropServices.Marshal.WriteByte(pvData, i, value[i]);
 				}
@@ -92,6 +96,7 @@ namespace InTheHand.Runtime.InteropServices
 		public void Dispose()
 		{
 			if (pvData != IntPtr.Zero) {
+				if (ownsData) ComMarshal.FreeHGlobal(pvData);
 				pvData = IntPtr.Zero;
 			}
 			GC.SuppressFinalize(true);
