@@ -498,8 +498,6 @@ namespace InTheHand.Runtime.InteropServices
 							thrower.Invoke(null, new object[] { errorCode });
 							return;
 						}
-					} else {
-						throw innerException;
 					}
 					throw innerException;
 				}
