@@ -13,7 +13,7 @@ namespace SunMoon
     /// </summary>
     public class FYearList : System.Windows.Forms.Form
 	{
-        #region UI Z eugs
+        #region UI Zeugs
         private System.Windows.Forms.ListView LV;
 		private System.Windows.Forms.ImageList IML;
 		private System.Windows.Forms.ColumnHeader columnHeader1;
