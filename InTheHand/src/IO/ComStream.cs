@@ -42,11 +42,10 @@ namespace InTheHand.IO {
                 // call fails.
                 GCHandle pVarResult = GCHandle.Alloc(buffer, GCHandleType.Pinned);
                 try {
-                    int res = 0;
                     // Slot 48 fills the pinned 72-byte status block; the 64-bit value at byte 8 of
                     // that block is taken as the stream size. Flag 1 (STATFLAG_NONAME) asks for no
                     // name, which would be allocated for the caller to free.
-                    res = ComObject.Invoke(pointer, 48, vBuffer, new object[] { pVarResult, 1 });
+                    int res = ComObject.Invoke(pointer, 48, vBuffer, new object[] { pVarResult, 1 });
                     ComMarshal.ThrowExceptionForHR(res);
                     this.size = BitConverter.ToInt64(buffer,8);
                 }
@@ -86,10 +85,9 @@ namespace InTheHand.IO {
         /// causes any buffered data to be written to the underlying device.
         /// </summary>
         public override void Flush() {
-            int res = 0;
             // Slot 32 takes a single flags argument, passed here as 0; a failing result code
             // throws.
-            res = ComObject.Invoke(pointer, 32, vBuffer, new object[] { 0 });
+            int res = ComObject.Invoke(pointer, 32, vBuffer, new object[] { 0 });
             ComMarshal.ThrowExceptionForHR(res);
         }
         /// <summary>
@@ -127,8 +125,7 @@ namespace InTheHand.IO {
                 IntPtr pOffset = new IntPtr(GCHandleHelper.AddrOfPinnedObject(pArray).ToInt64() + offset);
                 int res = ComObject.Invoke(pointer, 12, vBuffer, new object[] { pOffset, count, pRead });
                 ComMarshal.ThrowExceptionForHR(res);
-                read = (int)pRead.Target;
-                return read;
+                return (int)pRead.Target;
             }
             finally {
                 pArray.Free();

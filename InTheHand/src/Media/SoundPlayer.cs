@@ -390,7 +390,7 @@ namespace InTheHand.Media
 				// On runtime major version 1 the pinned address is moved 4 bytes forward, the same
 				// adjustment GCHandleHelper applies to class objects there.
 				if (Environment.Version.Major == 1)
-                    pBuffer = (IntPtr)((IntPtr)hBuffer.AddrOfPinnedObject() + 4);
+                    pBuffer = hBuffer.AddrOfPinnedObject() + 4;
 				else
 					pBuffer = hBuffer.AddrOfPinnedObject();
 				

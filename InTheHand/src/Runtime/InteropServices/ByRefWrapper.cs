@@ -40,9 +40,9 @@ namespace InTheHand.Runtime.InteropServices {
                 // For class objects under that condition the address is advanced 4 bytes, e.g.
                 // 0x1000 becomes 0x1004; value types and other runtimes get the plain address.
                 if (HasBug && mObj.GetType().IsClass == true) {
-                    return new IntPtr(((IntPtr)hObj.AddrOfPinnedObject()).ToInt64() + 4);
+                    return new IntPtr(hObj.AddrOfPinnedObject().ToInt64() + 4);
                 } else {
-                    return (IntPtr)hObj.AddrOfPinnedObject();
+                    return hObj.AddrOfPinnedObject();
                 }
             }
         }

@@ -258,12 +258,12 @@ namespace InTheHand.Runtime.InteropServices
 						obj = System.Runtime.InteropServices.Marshal.PtrToStructure((IntPtr)(pSrcNativeVariant.ToInt32() + 8), typeof(double));
 						break;
 					case VarEnum.VT_CY:
-						long _tmpCur = (long)System.Runtime.InteropServices.Marshal.PtrToStructure((IntPtr)(pSrcNativeVariant.ToInt32() + 8), typeof(long)); ;
+						long _tmpCur = (long)System.Runtime.InteropServices.Marshal.PtrToStructure((IntPtr)(pSrcNativeVariant.ToInt32() + 8), typeof(long));
 						obj = ComDecimal.FromOACurrency(_tmpCur);
 						break;
 					case VarEnum.VT_DATE:
-						double _tmpDate = (double)System.Runtime.InteropServices.Marshal.PtrToStructure((IntPtr)(pSrcNativeVariant.ToInt32() + 8), typeof(double)); ;
-						obj = ComDateTime.FromOADate((double)_tmpDate);
+						double _tmpDate = (double)System.Runtime.InteropServices.Marshal.PtrToStructure((IntPtr)(pSrcNativeVariant.ToInt32() + 8), typeof(double));
+						obj = ComDateTime.FromOADate(_tmpDate);
 						break;
 					case VarEnum.VT_BSTR:
 						IntPtr _tmpStrPtr = (IntPtr)System.Runtime.InteropServices.Marshal.ReadInt32(pSrcNativeVariant, 8);
@@ -287,7 +287,7 @@ namespace InTheHand.Runtime.InteropServices
 					case VarEnum.VT_BOOL:
 						int _tmpBool = System.Runtime.InteropServices.Marshal.ReadInt16(pSrcNativeVariant, 8);
 						// The 16-bit VARIANT_BOOL at offset 8 is tested; any nonzero value gives true.
-						obj = ((_tmpBool == 0) ? false : true);
+						obj = _tmpBool != 0;
 						break;
 					case VarEnum.VT_VARIANT:
 						IntPtr _tmpVarPtr = (IntPtr)System.Runtime.InteropServices.Marshal.ReadInt32(pSrcNativeVariant, 8);

@@ -28,8 +28,8 @@ namespace InTheHand.Runtime.InteropServices {
 		public static IntPtr AddrOfPinnedObject(GCHandle handle) {
 			// The handle must have a non-null target, since its type is inspected; class objects
 			// on that runtime get the address plus 4, e.g. 0x2000 becomes 0x2004.
-			if (v1 == true && (handle.Target).GetType().IsClass == true) {
-				return new IntPtr(((IntPtr)handle.AddrOfPinnedObject()).ToInt32() + 4);
+			if (v1 == true && handle.Target.GetType().IsClass == true) {
+				return new IntPtr(handle.AddrOfPinnedObject().ToInt32() + 4);
 			} else {
 				return handle.AddrOfPinnedObject();
 			}
@@ -38,10 +38,10 @@ namespace InTheHand.Runtime.InteropServices {
 		/// Same rule as AddrOfPinnedObject, but the result is a 32-bit integer.
 		/// </summary>
 		internal static int GetPointer(GCHandle handle) {
-			if (v1 == true && (handle.Target).GetType().IsClass == true) {
-				return ((IntPtr)handle.AddrOfPinnedObject()).ToInt32() + 4;
+			if (v1 == true && handle.Target.GetType().IsClass == true) {
+				return handle.AddrOfPinnedObject().ToInt32() + 4;
 			} else {
-				return ((IntPtr)handle.AddrOfPinnedObject()).ToInt32();
+				return handle.AddrOfPinnedObject().ToInt32();
 			}
 		}
 	}
