@@ -145,7 +145,7 @@ namespace Astro
 				4);
 
 			// Stundenzeiger zeichnen
-			double Stundenpos = ((double)Time.Hour+Time.Minute/60.0)/12*360;
+			double Stundenpos = (Time.Hour+Time.Minute/60.0)/12*360;
 			// The hour hand is a kite: centre, two side points at 40% and 10 degrees off, and the
 			// tip at 60%. Hour 15:30 gives 465 degrees, which sin and cos treat like 105.
 			Point[] A = new Point[4];

@@ -59,7 +59,7 @@ namespace Astro
 
         public double StarTime(double days) 
         {
-            return StarTime(new System.DateTime(((long)(days * 86400000.0 * 10000.0))));
+            return StarTime(new System.DateTime((long)(days * 86400000.0 * 10000.0)));
         }
 
 

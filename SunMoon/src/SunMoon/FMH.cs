@@ -416,7 +416,7 @@ namespace SunMoon {
                     using (Brush bStufe = new SolidBrush(r)) GB.FillRectangle(bStufe, x1, 0, wCol, Bm.Height);
 
                     // Tenths, rounded to even: 45 gives 4, 55 gives 6, 67 gives 7.
-                    int imond = (int)Math.Round((double)iBri/10.0);
+                    int imond = (int)Math.Round(iBri/10.0);
                     if (imond > 6){
                       GB.DrawString(imond.ToString(), fnt, bWhite, x1+6, 1);
                     }else if (imond > 4){
