@@ -10,7 +10,7 @@ namespace InTheHand.IO {
     /// the System.IO.Stream interface to acess to native Streams
     /// </summary>
     public class ComStream : Stream, IDisposable {
-        private static readonly Guid Clsid = new Guid("{0000000C-0000-0000-C000-000000000046}");
+        private static readonly Guid IID_IStream = new Guid("{0000000C-0000-0000-C000-000000000046}");
         private IntPtr pointer;
         /// <summary>
         /// The handle to the native stream

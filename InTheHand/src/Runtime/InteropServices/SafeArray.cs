@@ -99,7 +99,7 @@ namespace InTheHand.Runtime.InteropServices
 				if (ownsData) ComMarshal.FreeHGlobal(pvData);
 				pvData = IntPtr.Zero;
 			}
-			GC.SuppressFinalize(true);
+			GC.SuppressFinalize(this);
 		}
 	}
 }
